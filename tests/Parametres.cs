@@ -12,6 +12,21 @@ namespace Milavik.Collecteur.Tests
     /// </summary>
     static class Parametres
     {
+        private static string s_fichierCollecteur;
+
+        /// <summary>
+        /// Un WrapperDC sur le stand-in du collecteur, publié dans ce processus au premier appel
+        /// </summary>
+        public static WrapperDC Wrapper()
+        {
+            if (s_fichierCollecteur == null)
+            {
+                s_fichierCollecteur = Fichier(PortLibre());
+                ServeurDC.Publier(s_fichierCollecteur, null);
+            }
+            return new WrapperDC(s_fichierCollecteur, new StringWriter(), "127.0.0.1");
+        }
+
         public static int PortLibre()
         {
             TcpListener ecoute = new TcpListener(IPAddress.Loopback, 0);
