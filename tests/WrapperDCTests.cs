@@ -88,12 +88,12 @@ namespace Milavik.Collecteur.Tests
         {
             WrapperDC wrapper = Parametres.Wrapper();
             Assert.False(wrapper.IsReservedMutex("M1"));
-            Assert.True(wrapper.ReserveMutex("M1", "A", 300));
+            Assert.True(wrapper.ReserveMutex("M1", "A", 500));
             Assert.True(wrapper.IsReservedMutex("M1"));
             Assert.False(wrapper.ReserveMutex("M1", "B", 300));
-            Assert.True(wrapper.ReserveMutex("M1", "A", 300));
+            Assert.True(wrapper.ReserveMutex("M1", "A", 500));
 
-            Thread.Sleep(400);
+            Thread.Sleep(600);
             Assert.False(wrapper.IsReservedMutex("M1"));
             Assert.True(wrapper.ReserveMutex("M1", "B", 300));
         }
