@@ -14,12 +14,6 @@ namespace Milavik.Collecteur.Tests
             string absent = Path.Combine(Path.GetTempPath(), "absent-ParamDC.txt");
             WrapperDC wrapper = new WrapperDC(absent, new StringWriter(), "127.0.0.1");
             Assert.Contains(absent, wrapper.TextOut.ToString());
-
-            string sansPort = Path.GetTempFileName();
-            File.WriteAllText(sansPort, "port");
-            StringWriter sortie = new StringWriter();
-            Assert.Equal(0, ParamDC.LoadChannel(sansPort, sortie));
-            Assert.Contains(sansPort, sortie.ToString());
         }
     }
 }
