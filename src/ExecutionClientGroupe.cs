@@ -12,6 +12,7 @@ namespace Milavik.Collecteur
 
         private string m_groupeName;
         private WrapperDC m_wrapperDC;
+        private string m_message;
 
         #endregion
 
@@ -27,6 +28,7 @@ namespace Milavik.Collecteur
         public ExecutionClientGroupe(WrapperDC _wrapperDC, string _message, string _groupeName)
             : base(_message)
         {
+            m_message = _message;
             m_wrapperDC = _wrapperDC;
             m_groupeName = _groupeName;
         }
@@ -51,7 +53,7 @@ namespace Milavik.Collecteur
         public override string GetMessageErreur()
         {
             if (!AReussi())
-                return string.Format("Erreur sur une ou plusieures variables du groupe {0}", m_groupeName);
+                return m_message ?? string.Format("Erreur sur une ou plusieures variables du groupe {0}", m_groupeName);
             else
                 return "";
         }

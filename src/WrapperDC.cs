@@ -297,8 +297,9 @@ namespace Milavik.Collecteur
                 {
                     TryConnect();
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    FillError(exc);
                     return true;
                 }
 
