@@ -58,14 +58,12 @@ namespace Milavik.Collecteur
             if (bRet && VariablesEchangées != null)
                 VariablesEchangées.Invoke(this, new ClientDCEventHandlerArg(_OperationId, null,
                     new SortedList(_listVal)));
-            string opID = _OperationId;
-            TypeOperation type = TypeOperation.ssDétails;
             Execution execution = null;
             if (!bRet && m_serveurDC.CommError)
                 execution = new ExecutionString(m_ErreurComm + m_serveurDC.ErrorDescription);
             else
                 execution = new ExecutionClientVariable(bRet, _tabVarName);
-            AddExecution(opID, type, execution);
+            AddExecution(_OperationId, TypeOperation.ssDétails, execution);
             return bRet;
         }
 
@@ -83,14 +81,12 @@ namespace Milavik.Collecteur
             if (bRet && VariablesEchangées != null)
                 VariablesEchangées.Invoke(this, new ClientDCEventHandlerArg(_OperationId, null,
                     new SortedList(_listVal)));
-            string opID = _OperationId;
-            TypeOperation type = TypeOperation.ssDétails;
             Execution execution = null;
             if (!bRet && m_serveurDC.CommError)
                 execution = new ExecutionString(m_ErreurComm + m_serveurDC.ErrorDescription);
             else
                 execution = new ExecutionClientVariable(bRet, _tabVarName);
-            AddExecution(opID, type, execution);
+            AddExecution(_OperationId, TypeOperation.ssDétails, execution);
             return bRet;
         }
 
@@ -108,14 +104,12 @@ namespace Milavik.Collecteur
             if (bRet && VariablesEchangées != null)
                 VariablesEchangées.Invoke(this, new ClientDCEventHandlerArg(_OperationId, null,
                     new SortedList(_listVal)));
-            string opID = _OperationId;
-            TypeOperation type = TypeOperation.ssDétails;
             Execution execution = null;
             if (!bRet && m_serveurDC.CommError)
                 execution = new ExecutionString(m_ErreurComm + m_serveurDC.ErrorDescription);
             else
                 execution = new ExecutionClientVariable(bRet, new ArrayList(_listVal.Keys).ToArray(typeof(string)) as string[]);
-            AddExecution(opID, type, execution);
+            AddExecution(_OperationId, TypeOperation.ssDétails, execution);
             return bRet;
         }
 
@@ -126,15 +120,13 @@ namespace Milavik.Collecteur
             if (bRet && VariablesEchangées != null)
                 VariablesEchangées.Invoke(this, new ClientDCEventHandlerArg(_OperationId, groupeName,
                     new SortedList(_listVal)));
-            string opID = _OperationId;
-            TypeOperation type = TypeOperation.ssDétails;
             Execution execution = null;
             if (!bRet && m_serveurDC.CommError)
                 execution = new ExecutionString(m_ErreurComm + m_serveurDC.ErrorDescription);
             else
                 execution = new ExecutionClientGroupe(m_serveurDC, bRet, groupeName);
 
-            AddExecution(opID, type, execution);
+            AddExecution(_OperationId, TypeOperation.ssDétails, execution);
             return bRet;
         }
 
@@ -144,15 +136,13 @@ namespace Milavik.Collecteur
             if (bRet && VariablesEchangées != null)
                 VariablesEchangées.Invoke(this, new ClientDCEventHandlerArg(_OperationId, groupeName,
                     new SortedList(_listVal)));
-            string opID = _OperationId;
-            TypeOperation type = TypeOperation.ssDétails;
             Execution execution = null;
             if (!bRet && m_serveurDC.CommError)
                 execution = new ExecutionString(m_ErreurComm + m_serveurDC.ErrorDescription);
             else
                 execution = new ExecutionClientGroupe(m_serveurDC, bRet, groupeName);    
 
-            AddExecution(opID, type, execution);
+            AddExecution(_OperationId, TypeOperation.ssDétails, execution);
             return bRet;
         }
 
@@ -170,14 +160,12 @@ namespace Milavik.Collecteur
             if (bRet && VariablesEchangées != null)
                 VariablesEchangées.Invoke(this, new ClientDCEventHandlerArg(_OperationId, groupeName,
                     new SortedList(_listVal)));
-            string opID = _OperationId;
-            TypeOperation type = TypeOperation.ssDétails;
             Execution execution = null;
             if (!bRet && m_serveurDC.CommError)
                 execution = new ExecutionString(m_ErreurComm + m_serveurDC.ErrorDescription);
             else
                 execution = new ExecutionClientGroupe(m_serveurDC, bRet, groupeName);  
-            AddExecution(opID, type, execution);
+            AddExecution(_OperationId, TypeOperation.ssDétails, execution);
             return bRet;
         }
         #endregion
