@@ -577,9 +577,9 @@ namespace Milavik.Collecteur
                 return null;
             try
             {
-                ExecutionDC dCCauseEchec = _Serveur.GetExecutionDCCauseEchec(nomDiag, op);
+                ExecutionDC execution = _Serveur.GetExecutionDCCauseEchec(nomDiag, op);
                 ClearError();
-                return dCCauseEchec;
+                return execution;
             }
             catch (Exception exc)
             {
@@ -701,9 +701,9 @@ namespace Milavik.Collecteur
                 return null;
             try
             {
-                byte[] bRet = _Serveur.GetInfo();
+                byte[] info = _Serveur.GetInfo();
                 ClearError();
-                return bRet;
+                return info;
             }
             catch (Exception exc)
             {
